@@ -1,0 +1,10 @@
+namespace MSIPatchBuilder
+{
+    /// <summary>
+    /// This type declares no members.
+    /// </summary>
+    public class PrebuildValidation
+    {
+
+    }
+}
