@@ -203,31 +203,31 @@ namespace MSIPatchBuilder
 
             switch ( e.Status )
             {
-                case PatchBuilder.BuildProgress.PrepareTemporaryBuildEnvironment:
+                case PatchBuilder.BuildProgress.PreparingTemporaryBuildEnvironment:
                     SetPreparingTemporaryBuildEnvironment();
                     break;
 
-                case PatchBuilder.BuildProgress.CreatePatchFromImages:
+                case PatchBuilder.BuildProgress.CreatingPatchFromImage:
                     SetCreatingPatchFromImages(e.CurrentPatchFromImage, e.TotalPatchFromImage);
                     break;
 
-                case PatchBuilder.BuildProgress.CreatePatchToImage:
+                case PatchBuilder.BuildProgress.CreatingPatchToImage:
                     SetCreatingPatchToImage();
                     break;
 
-                case PatchBuilder.BuildProgress.BuildMSIPatchTemplate:
+                case PatchBuilder.BuildProgress.BuildingMSIPatchTemplate:
                     SetBuildingMSIPatchTemplate();
                     break;
 
-                case PatchBuilder.BuildProgress.BuildPatch:
+                case PatchBuilder.BuildProgress.BuildingPatch:
                     SetBuildingPatch();
                     break;
 
-                case PatchBuilder.BuildProgress.PackagePatch:
+                case PatchBuilder.BuildProgress.PackagingPatchIntoRedistributable:
                     SetPackagingPatchIntoRedistributable();
                     break;
 
-                case PatchBuilder.BuildProgress.CopyOutputFiles:
+                case PatchBuilder.BuildProgress.CopyingOutputFiles:
                     SetCopyingOutputFiles();
                     break;
 

@@ -121,9 +121,9 @@ namespace MSIPatchBuilder
                     // always has text left to return.
                     if (TextualRepresentation[i].Length >= 4)
                     {
-                        // Trim's result is discarded, so the line is not changed here and the cut
-                        // below acts on the untrimmed text.
-                        TextualRepresentation[i].Trim();
+                        // The line is trimmed first, so the cut below removes "at " whether the
+                        // runtime indents frames with two spaces or three.
+                        TextualRepresentation[i] = TextualRepresentation[i].Trim();
                         TextualRepresentation[i] = TextualRepresentation[i].Substring(3, TextualRepresentation[i].Length - 3);
                     }
                 }

@@ -19,9 +19,14 @@ namespace MSIPatchBuilder
                 return;
             }
 
+            // Values are named by their place in the list, "0" being the newest.
             for ( int i = 0; i < key.ValueCount || i < 4; i++ )
             {
-
+                string projectName = key.GetValue ( i.ToString () ) as string;
+                if ( projectName != null )
+                {
+                    history.Add ( projectName );
+                }
             }
         }
         public string[] History
@@ -32,8 +37,24 @@ namespace MSIPatchBuilder
                 return history.ToArray ();
             }
         }
+        /// <summary>
+        /// Puts the name first, drops an older copy of it, keeps the four newest and stores the list.
+        /// </summary>
         public void Add( string projectName )
         {
+            history.Remove ( projectName );
+            history.Insert ( 0, projectName );
+            if ( history.Count > 4 )
+            {
+                history.RemoveRange ( 4, history.Count - 4 );
+            }
+
+            RegistryKey key = Registry.CurrentUser.CreateSubKey ( "MSIPatchBuilder\\ProjectHistory" );
+            for ( int i = 0; i < history.Count; i++ )
+            {
+                key.SetValue ( i.ToString (), history[i] );
+            }
+            key.Close ();
         }
     }
 }

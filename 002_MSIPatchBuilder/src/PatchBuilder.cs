@@ -58,6 +58,7 @@ namespace MSIPatchBuilder
 
         public PatchBuilder()
         {
+            worker.DoWork += new DoWorkEventHandler(DoWorkEventHandler);
         }
         
         private List<string> LoadLogFile(string LogFileName) 
@@ -285,7 +286,7 @@ namespace MSIPatchBuilder
                 // /a runs an administrative install, which unpacks the package into TARGETDIR
                 // without installing it. /qn makes it silent, and /Liwe writes info, warning and
                 // error lines to setup.log, which is read back afterwards.
-                administrativeInstallationProcess.StartInfo.Arguments = "/qn /a \"" + patchFromMSI + "\" TARGETDIR=\"" + patchFromDirectory + "\" /Liwe \"" + patchFromDirectory + "setup.log\"";
+                administrativeInstallationProcess.StartInfo.Arguments = "/qn /a \"" + patchFromMSI + "\" TARGETDIR=\"" + patchFromDirectory.TrimEnd('\\') + "\" /Liwe \"" + patchFromDirectory + "setup.log\"";
                 administrativeInstallationProcess.StartInfo.UseShellExecute = false;
                 administrativeInstallationProcess.StartInfo.RedirectStandardOutput = true;
 
@@ -316,7 +317,7 @@ namespace MSIPatchBuilder
 
             Process administrativeInstallationProcess = new Process();
             administrativeInstallationProcess.StartInfo.FileName = "msiexec.exe";
-            administrativeInstallationProcess.StartInfo.Arguments = "/qn /a \"" + patchBuilderConfiguration.PatchToSetup + "\" TARGETDIR=\"" + patchToWorkingDirectory + "\" /Liwe \"" + patchToWorkingDirectory + "setup.log\"";
+            administrativeInstallationProcess.StartInfo.Arguments = "/qn /a \"" + patchBuilderConfiguration.PatchToSetup + "\" TARGETDIR=\"" + patchToWorkingDirectory.TrimEnd('\\') + "\" /Liwe \"" + patchToWorkingDirectory + "setup.log\"";
             administrativeInstallationProcess.StartInfo.UseShellExecute = false;
             administrativeInstallationProcess.StartInfo.RedirectStandardOutput = true;
 
@@ -487,10 +488,9 @@ namespace MSIPatchBuilder
                 }
                 UpdatePatchTemplateTablePatchMetadata(database, "TargetProductName", patchBuilderConfiguration.ProductName);
 
-                // The time is taken in UTC but formatted with a 12-hour clock and no AM/PM marker.
-                // For example, 14:05 UTC is written as "05-17-24 02:05"-style text with the hour
-                // 02.
-                UpdatePatchTemplateTablePatchMetadata(database, "CreationTimeUTC", DateTime.UtcNow.ToString("MM-dd-yy hh:mm"));
+                // The time is taken in UTC and formatted with a 24-hour clock. For example, 14:05
+                // UTC on 17 May 2024 is written as "05-17-24 14:05".
+                UpdatePatchTemplateTablePatchMetadata(database, "CreationTimeUTC", DateTime.UtcNow.ToString("MM-dd-yy HH:mm"));
 
                 // The upgraded image is added before the targets so the 'upgrade' key that the
                 // TargetImages rows refer to is already present.
@@ -523,7 +523,7 @@ namespace MSIPatchBuilder
             // -s is the .pcp template, -p the output patch, -l the log read back below, and -f the
             // temporary folder for the patch tool. The output is named ptc.dat rather than .msp,
             // and CopyOutputFiles renames it on copy.
-            buildPatchProcess.StartInfo.Arguments = "-s \"" + patchConfigurationFileName + "\" -p \"" + patchFileName + "\" -l \"" + workingDirectory + "patch.log\" -f \"" + msiMspWorkingDirectory +"\"";
+            buildPatchProcess.StartInfo.Arguments = "-s \"" + patchConfigurationFileName + "\" -p \"" + patchFileName + "\" -l \"" + workingDirectory + "patch.log\" -f \"" + msiMspWorkingDirectory.TrimEnd('\\') +"\"";
             buildPatchProcess.StartInfo.FileName = msiMspFile;
             buildPatchProcess.StartInfo.UseShellExecute = false;
             buildPatchProcess.StartInfo.CreateNoWindow = true;
@@ -555,7 +555,7 @@ namespace MSIPatchBuilder
             ExtractAndSavePatchLauncher(workingDirectory + "\\PatchLauncher.exe");
 
             Process packageIntoRedistributableProcess = new Process();
-            packageIntoRedistributableProcess.StartInfo.WorkingDirectory = workingDirectory;
+            packageIntoRedistributableProcess.StartInfo.WorkingDirectory = workingDirectory.TrimEnd('\\');
             
             string productName = patchBuilderConfiguration.ProductName;
             // The product name falls back to a placeholder here, unlike the template step, which
@@ -859,7 +859,7 @@ namespace MSIPatchBuilder
             {
                 foreach (string line in output)
                 {
-                    log.Add(DateTime.Now.ToString("yyyy-MM-dd hh:mm:ss") + "\t" + LogTypeToString(logType) + "\t" + line);
+                    log.Add(DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss") + "\t" + LogTypeToString(logType) + "\t" + line);
                 }
 
                 // Log lines are added on the worker thread, but subscribers are notified through
@@ -884,9 +884,6 @@ namespace MSIPatchBuilder
             synchronizationContext = SynchronizationContext.Current;
             buildCancelled = false;
             this.patchBuilderConfiguration = patchBuilderConfiguration;
-            // Each call adds the handler again to the same worker. A second StartBuild on this
-            // instance would therefore run DoWorkEventHandler more than once per build.
-            worker.DoWork += new DoWorkEventHandler(DoWorkEventHandler);
             worker.RunWorkerAsync(patchBuilderConfiguration);
         }
 
@@ -897,7 +894,7 @@ namespace MSIPatchBuilder
 
         public List<string> Log
         {
-            get { return null; }
+            get { return log; }
         }
 
         public BuildProgress Progress

@@ -1,0 +1,13 @@
+namespace MSIPatchBuilder
+{
+    public enum PatchClassification
+    {
+        CriticalUpdate,
+        Hotfix,
+        SecurityRollup,
+        ServicePack,
+        Update,
+        UpdateRollup,
+        Minor
+    }
+}

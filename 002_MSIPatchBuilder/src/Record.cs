@@ -1,0 +1,45 @@
+using System;
+using System.Runtime.InteropServices;
+using System.Text;
+
+namespace MSIPatchBuilder
+{
+	/// <summary>
+	/// One row fetched from a View; fields are numbered from 1.
+	/// </summary>
+	class Record : IDisposable
+	{
+		[DllImport("msi.dll", CharSet = CharSet.Auto)]
+		private static extern uint MsiRecordGetString(IntPtr hRecord, uint iField, StringBuilder szValueBuf, ref uint pcchValueBuf);
+
+		private MSIHandle m_handle;
+
+		public Record(IntPtr handle)
+		{
+			m_handle = new MSIHandle(handle);
+		}
+
+		/// <summary>
+		/// The first call asks for the length with an empty buffer, the second reads the value.
+		/// </summary>
+		public string GetString(uint field)
+		{
+			uint length = 0;
+			StringBuilder value = new StringBuilder();
+			uint returnCode = MsiRecordGetString(m_handle.Handle, field, value, ref length);
+			if (returnCode == Installer.ERROR_MORE_DATA)
+			{
+				length++;
+				value = new StringBuilder((int)length);
+				returnCode = MsiRecordGetString(m_handle.Handle, field, value, ref length);
+			}
+			Installer.TR(returnCode);
+			return value.ToString();
+		}
+
+		public void Dispose()
+		{
+			m_handle.Dispose();
+		}
+	}
+}
