@@ -1,0 +1,210 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using Microsoft.Win32;
+using MSIPatchBuilder;
+using Xunit;
+
+namespace MSIPatchBuilder.Tests
+{
+    public class ProgramTests
+    {
+        /// <summary>
+        /// The Build Progress windows run on one STA thread that makes the first control, since
+        /// Mono's WindowsFormsSynchronizationContext posts to the thread that first made a control.
+        /// </summary>
+        static readonly BlockingCollection<Action> windowWork = StartWindowThread();
+
+        static BlockingCollection<Action> StartWindowThread()
+        {
+            BlockingCollection<Action> work = new BlockingCollection<Action>();
+            ManualResetEvent ready = new ManualResetEvent(false);
+            Thread thread = NewWindowThread(() =>
+            {
+                new Control().CreateControl();
+                ready.Set();
+                foreach (Action action in work.GetConsumingEnumerable())
+                {
+                    action();
+                }
+            });
+            thread.IsBackground = true;
+            ready.WaitOne();
+            return work;
+        }
+
+        static Thread NewWindowThread(ThreadStart start)
+        {
+            Thread thread = new Thread(start);
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+            return thread;
+        }
+
+        /// <summary>
+        /// Runs the action on the window thread with a timer that calls tick until it returns true.
+        /// </summary>
+        static void RunWindows(Action action, Func<bool> tick)
+        {
+            Exception failure = null;
+            ManualResetEvent done = new ManualResetEvent(false);
+            windowWork.Add(() =>
+            {
+                System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer();
+                timer.Interval = 100;
+                timer.Tick += delegate
+                {
+                    if (tick())
+                    {
+                        timer.Stop();
+                    }
+                };
+                timer.Start();
+                try
+                {
+                    action();
+                }
+                catch (Exception exception)
+                {
+                    failure = exception;
+                }
+                timer.Dispose();
+                done.Set();
+            });
+            Assert.True(done.WaitOne(TimeSpan.FromMinutes(2)), "the window was not closed");
+            Assert.Null(failure);
+        }
+
+        static Control Find(Form form, string name)
+        {
+            return form.Controls.Find(name, false).Single();
+        }
+
+        public static TheoryData<string, Action<PatchBuilderConfiguration>> Projects = new TheoryData<string, Action<PatchBuilderConfiguration>>
+        {
+            { "Build complete", c => { } },
+            { "Build failed", c => c.Manufacturer = "" },
+        };
+
+        /// <summary>
+        /// Opens a saved project and builds it in the Build Progress window, as the program does; a
+        /// failed build's error is then sent, which writes a mail with the build log attached.
+        /// </summary>
+        [Theory]
+        [MemberData(nameof(Projects))]
+        public void BuildProgressWindowBuildsASavedProject(string outcome, Action<PatchBuilderConfiguration> change)
+        {
+            Setups.NewUser();
+            PatchBuilderConfiguration project = Setups.Project();
+            change(project);
+            string fileName = Path.Combine(Setups.NewFolder(), "project");
+            PatchBuilderConfiguration.Save(project, fileName);
+            string outbox = Directory.CreateDirectory(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), "MAPI Outbox")).FullName;
+            int mails = Directory.GetFiles(outbox).Length;
+            string status = null;
+
+            RunWindows(() => new BuildProgress().Build(PatchBuilderConfiguration.Open(fileName)), () =>
+            {
+                Form question = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.Text == "Question");
+                Form window = Application.OpenForms.OfType<BuildProgress>().FirstOrDefault();
+                if (question != null)
+                {
+                    question.Controls.OfType<Button>().Single(button => button.Text == "Yes").PerformClick();
+                }
+                else if (window != null && Find(window, "btnActionButton").Text == "Close")
+                {
+                    status = Find(window, "lblStatus8").Text;
+                    if (outcome == "Build failed" && Directory.GetFiles(outbox).Length == mails)
+                    {
+                        // Clicked after this tick, since the question it asks is answered by a later tick.
+                        window.BeginInvoke(new Action(((Button)Find(window, "btnReportBuildError")).PerformClick));
+                        return false;
+                    }
+                    ((Button)Find(window, "btnActionButton")).PerformClick();
+                    return true;
+                }
+                return false;
+            });
+
+            Assert.Equal(outcome, status);
+            Assert.Equal(outcome == "Build complete", File.Exists(Path.Combine(project.PatchOutputDirectory, "TestPatch.exe")));
+            if (outcome == "Build failed")
+            {
+                string mail = File.ReadAllText(Directory.GetFiles(outbox).OrderBy(name => name).Last());
+                Assert.Contains("To: support@helpdesk.example", mail);
+                Assert.Contains("filename=\"TestPatchLog.txt\"", mail);
+            }
+        }
+
+        [Fact]
+        public void OpenFileHistoryListsTheFourNewestProjectsOnceEach()
+        {
+            Registry.CurrentUser.DeleteSubKeyTree("MSIPatchBuilder\\ProjectHistory", false);
+            OpenFileHistory history = new OpenFileHistory();
+            foreach (string projectName in new[] { "a", "b", "c", "d", "e", "b" })
+            {
+                history.Add(projectName);
+            }
+
+            Assert.Equal(new[] { "b", "e", "d", "c" }, new OpenFileHistory().History);
+        }
+
+        [Fact]
+        public void ExceptionTextHoldsEachExceptionOutermostFirstWithItsFrames()
+        {
+            Exception caught = null;
+            try
+            {
+                try
+                {
+                    throw new ArgumentException("inner");
+                }
+                catch (Exception innerException)
+                {
+                    throw new InvalidOperationException("outer", innerException);
+                }
+            }
+            catch (Exception exception)
+            {
+                caught = exception;
+            }
+
+            var text = GlobalExceptionHandler.BuildTextDetails(caught, DateTime.Now);
+
+            int outer = text.IndexOf("Exception of type InvalidOperationException: outer");
+            int inner = text.IndexOf("Exception of type ArgumentException: inner");
+            Assert.True(outer > 0 && inner > outer);
+            Assert.StartsWith("MSIPatchBuilder.Tests.ProgramTests.ExceptionTextHoldsEachExceptionOutermostFirstWithItsFrames", text[outer + 3]);
+            Assert.StartsWith("MSIPatchBuilder.Tests.ProgramTests.ExceptionTextHoldsEachExceptionOutermostFirstWithItsFrames", text[inner + 3]);
+        }
+
+        [Fact]
+        public void ServerModeLogsAThreadExceptionToAFileAndEndsTheMessageLoop()
+        {
+            string home = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+            int errorFiles = Directory.GetFiles(home, "MSIPatchBuilder error - *").Length;
+            GlobalExceptionHandler.Initialize(GlobalExceptionHandler.Mode.Server);
+            try
+            {
+                Thread thread = NewWindowThread(() =>
+                {
+                    Form form = new Form();
+                    form.Load += delegate { throw new InvalidOperationException("server failure"); };
+                    Application.Run(form);
+                });
+                Assert.True(thread.Join(TimeSpan.FromMinutes(1)), "the message loop did not end");
+            }
+            finally
+            {
+                GlobalExceptionHandler.Initialize(GlobalExceptionHandler.Mode.Client);
+            }
+
+            string errorFile = Directory.GetFiles(home, "MSIPatchBuilder error - *").OrderBy(name => File.GetLastWriteTime(name)).Last();
+            Assert.Equal(errorFiles + 1, Directory.GetFiles(home, "MSIPatchBuilder error - *").Length);
+            Assert.Contains("Exception of type InvalidOperationException: server failure", File.ReadAllLines(errorFile));
+        }
+    }
+}
