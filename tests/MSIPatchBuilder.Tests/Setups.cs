@@ -18,6 +18,14 @@ namespace MSIPatchBuilder.Tests
         public static readonly string Version100 = Make("1.0.0");
         public static readonly string Version110 = Make("1.1.0");
 
+        /// <summary>
+        /// Builds work in a folder of the tests' own, so nothing left in the usual one stops them.
+        /// </summary>
+        static Setups()
+        {
+            new PatchBuilderSystemConfiguration().WorkingDirectory = NewFolder();
+        }
+
         static string Make(string version)
         {
             string msi = Path.Combine(NewFolder(), "Product-" + version + ".msi");
