@@ -4,7 +4,7 @@
 set -e
 cd "$(dirname "$0")/.."
 apt-get update
-apt-get install -y mono-complete xvfb xauth msitools wixl libmsi-dev libglib2.0-dev
+DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete xvfb xauth msitools wixl libmsi-dev libglib2.0-dev
 dotnet build MSIPatchBuilder.sln
 export DOTNET_CLI_HOME="$HOME" HOME="$(mktemp -d)" MONO_IOMAP=all PATH="$PWD/stubs/bin:$PATH"
 xvfb-run -a dotnet test --no-build tests/MSIPatchBuilder.Tests
