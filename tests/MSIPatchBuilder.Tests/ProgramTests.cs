@@ -182,6 +182,34 @@ namespace MSIPatchBuilder.Tests
         }
 
         [Fact]
+        public void ClientModeShowsAThreadExceptionInADialog()
+        {
+            GlobalExceptionHandler.Initialize(GlobalExceptionHandler.Mode.Client);
+            Form failing = null;
+            string[] details = null;
+
+            RunWindows(() =>
+            {
+                failing = new Form();
+                failing.Load += delegate { throw new InvalidOperationException("client failure"); };
+                failing.ShowDialog();
+            }, () =>
+            {
+                UnhandledExceptionDisplay display = Application.OpenForms.OfType<UnhandledExceptionDisplay>().FirstOrDefault();
+                if (display != null)
+                {
+                    details = ((ListBox)Find(display, "lbxDetails")).Items.Cast<string>().ToArray();
+                    ((Button)Find(display, "btnClose")).PerformClick();
+                    return false;
+                }
+                failing.Close();
+                return details != null;
+            });
+
+            Assert.Contains("Exception of type InvalidOperationException: client failure", details);
+        }
+
+        [Fact]
         public void ServerModeLogsAThreadExceptionToAFileAndEndsTheMessageLoop()
         {
             string home = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
