@@ -52,6 +52,18 @@ static LibmsiQuery *select_rows(LibmsiDatabase *database, const char *sql, const
     return query;
 }
 
+/* The first field of a SELECT's first row, NULL when it has none. */
+static gchar *select_string(LibmsiDatabase *database, const char *sql, const char *value)
+{
+    LibmsiQuery *query = select_rows(database, sql, value);
+    LibmsiRecord *row = query ? libmsi_query_fetch(query, NULL) : NULL;
+    gchar *field = row ? libmsi_record_get_string(row, 1) : NULL;
+
+    g_clear_object(&row);
+    g_clear_object(&query);
+    return field;
+}
+
 /* The image's MsiPath with '/' for each '\', checked to exist; NULL and a log line otherwise. */
 static gchar *image_path(FILE *log, const char *table, const char *name, gchar *msiPath)
 {
@@ -65,26 +77,20 @@ static gchar *image_path(FILE *log, const char *table, const char *name, gchar *
 
 static uint32_t create_patch(FILE *log, LibmsiDatabase *database, const char *patchPath)
 {
-    LibmsiQuery *targets, *upgraded;
-    LibmsiRecord *row, *upgradedRow;
+    LibmsiQuery *targets;
+    LibmsiRecord *row;
     GString *patch = g_string_new("");
+    gchar *guid = select_string(database, "SELECT `Value` FROM `Properties` WHERE `Name` = 'PatchGUID'", NULL);
     uint32_t result = ERROR_SUCCESS;
 
-    targets = select_rows(database, "SELECT `Value` FROM `Properties` WHERE `Name` = 'PatchGUID'", NULL);
-    row = targets ? libmsi_query_fetch(targets, NULL) : NULL;
-    if (!row)
+    if (guid)
+        g_string_append_printf(patch, "PatchGUID %s\n", guid);
+    else
     {
         log_line(log, "ERROR: the Properties table has no PatchGUID");
         result = ERROR_PCW_PCP_BAD_FORMAT;
     }
-    else
-    {
-        gchar *guid = libmsi_record_get_string(row, 1);
-        g_string_append_printf(patch, "PatchGUID %s\n", guid);
-        g_free(guid);
-        g_object_unref(row);
-    }
-    g_clear_object(&targets);
+    g_free(guid);
 
     targets = select_rows(database, "SELECT `Target`, `MsiPath`, `Upgraded` FROM `TargetImages` ORDER BY `Order`", NULL);
     if (!targets)
@@ -97,12 +103,10 @@ static uint32_t create_patch(FILE *log, LibmsiDatabase *database, const char *pa
         gchar *target = libmsi_record_get_string(row, 1);
         gchar *targetPath = image_path(log, "Target", target, libmsi_record_get_string(row, 2));
         gchar *upgradedName = libmsi_record_get_string(row, 3);
-        gchar *upgradedPath = NULL;
+        gchar *upgradedPath = select_string(database, "SELECT `MsiPath` FROM `UpgradedImages` WHERE `Upgraded` = ?", upgradedName);
 
-        upgraded = select_rows(database, "SELECT `MsiPath` FROM `UpgradedImages` WHERE `Upgraded` = ?", upgradedName);
-        upgradedRow = upgraded ? libmsi_query_fetch(upgraded, NULL) : NULL;
-        if (upgradedRow)
-            upgradedPath = image_path(log, "Upgraded", upgradedName, libmsi_record_get_string(upgradedRow, 1));
+        if (upgradedPath)
+            upgradedPath = image_path(log, "Upgraded", upgradedName, upgradedPath);
         else
             log_line(log, "ERROR: target image '%s' names upgraded image '%s', which UpgradedImages lacks", target, upgradedName);
         if (targetPath && upgradedPath)
@@ -112,8 +116,6 @@ static uint32_t create_patch(FILE *log, LibmsiDatabase *database, const char *pa
         }
         else
             result = ERROR_FILE_NOT_FOUND;
-        g_clear_object(&upgradedRow);
-        g_clear_object(&upgraded);
         g_free(upgradedPath);
         g_free(upgradedName);
         g_free(targetPath);
