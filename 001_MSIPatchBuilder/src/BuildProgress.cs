@@ -22,6 +22,7 @@ namespace MSIPatchBuilder
         public BuildProgress()
         {
             InitializeComponent();
+            btnActionButton.DialogResult = DialogResult.None;
 
             lblStatus1.Font = new Font(lblStatus1.Font, FontStyle.Regular);
             lblStatus1.Text = "Prepare temporary build environment";
@@ -303,8 +304,8 @@ namespace MSIPatchBuilder
 
         /// <summary>
         /// After Complete or Error the button closes the dialog with OK; before that it asks the
-        /// builder to cancel, and resetting DialogResult to None keeps the dialog open, since the
-        /// designer gives this button a Cancel result that would otherwise close it.
+        /// builder to cancel and the dialog stays open, since the constructor takes away the Cancel
+        /// result that the designer gives this button, so only this handler decides.
         /// </summary>
         private void btnActionButton_Click(object sender, EventArgs e)
         {

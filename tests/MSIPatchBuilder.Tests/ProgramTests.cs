@@ -139,6 +139,45 @@ namespace MSIPatchBuilder.Tests
             }
         }
 
+        /// <summary>
+        /// Cancel, clicked while the build runs, keeps the window open until the build has failed.
+        /// </summary>
+        [Fact]
+        public void CancelKeepsTheBuildProgressWindowOpenUntilTheBuildFails()
+        {
+            Setups.NewUser();
+            PatchBuilderConfiguration project = Setups.Project();
+            string[] log = new string[0];
+            string status = null;
+
+            RunWindows(() => new BuildProgress().Build(project), () =>
+            {
+                Form window = Application.OpenForms.OfType<BuildProgress>().FirstOrDefault();
+                if (window == null || ((ListView)Find(window, "ltvOutput")).Items.Count == 0)
+                {
+                    return false;
+                }
+                Button action = (Button)Find(window, "btnActionButton");
+                if (action.Text == "Cancel")
+                {
+                    action.PerformClick();
+                    return false;
+                }
+                // The log file is written after the window has shown the build's end.
+                log = File.Exists(Setups.LogFile(project)) ? File.ReadAllLines(Setups.LogFile(project)) : log;
+                if (log.Length == 0 || !log.Last().EndsWith("\tBuild failed"))
+                {
+                    return false;
+                }
+                status = Find(window, "lblStatus8").Text;
+                action.PerformClick();
+                return true;
+            });
+
+            Assert.Equal("Build failed", status);
+            Assert.Equal(new[] { "Build cancelled", "Build failed" }, log.Skip(log.Length - 2).Select(line => line.Split('\t')[2]));
+        }
+
         [Fact]
         public void OpenFileHistoryListsTheFourNewestProjectsOnceEach()
         {
