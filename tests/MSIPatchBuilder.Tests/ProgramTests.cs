@@ -147,6 +147,7 @@ namespace MSIPatchBuilder.Tests
         {
             Setups.NewUser();
             PatchBuilderConfiguration project = Setups.Project();
+            string logFile = Setups.LogFile(project);
             string[] log = new string[0];
             string status = null;
 
@@ -164,7 +165,7 @@ namespace MSIPatchBuilder.Tests
                     return false;
                 }
                 // The log file is written after the window has shown the build's end.
-                log = File.Exists(Setups.LogFile(project)) ? File.ReadAllLines(Setups.LogFile(project)) : log;
+                log = File.Exists(logFile) ? File.ReadAllLines(logFile) : log;
                 if (log.Length == 0 || !log.Last().EndsWith("\tBuild failed"))
                 {
                     return false;
