@@ -199,7 +199,7 @@ namespace MSIPatchBuilder
 
             LogOutput(LogType.Information, "Sarting the prepation of the temporary build environment in directory " + workingDirectory);
 
-            if(string.IsNullOrEmpty(workingDirectory))
+            if(string.IsNullOrEmpty(new PatchBuilderSystemConfiguration().WorkingDirectory))
             {
                 LogOutput(LogType.Error, "The working directory specified is null or empty");
             }
@@ -368,9 +368,9 @@ namespace MSIPatchBuilder
             // Each older image becomes target<Order> and is tied to the single upgraded image
             // 'upgrade'. This matches the Upgraded key written in AddPatchToToPatchConfiguration,
             // so the upgraded image row and these rows must use the same name.
-            using (View targetImagesView = Database.OpenView("INSERT INTO `TargetImages` (`Target`, `MsiPath`, `Upgraded`, `Order`, `IgnoreMissingSrcFiles`) VALUES ('target" + Order + "', '" + patchableMSIFileName + "', 'upgrade', " + Order + ", 0)"))
+            using (View targetImagesView = Database.OpenView("INSERT INTO `TargetImages` (`Target`, `MsiPath`, `Upgraded`, `Order`, `IgnoreMissingSrcFiles`) VALUES ('target" + Order + "', ?, 'upgrade', " + Order + ", 0)"))
             {
-                targetImagesView.Execute();
+                targetImagesView.Execute(patchableMSIFileName);
             }
         }
 
@@ -396,27 +396,27 @@ namespace MSIPatchBuilder
 
             // The family and upgraded names 'fam1' and 'upgrade' must match the names the
             // template's other tables and the TargetImages rows refer to.
-            using (View upgradedImagesView = Database.OpenView("INSERT INTO `UpgradedImages` (`Upgraded`, `MsiPath`, `Family`) VALUES ('upgrade', '" + patchableMSIFileName + "', 'fam1')"))
+            using (View upgradedImagesView = Database.OpenView("INSERT INTO `UpgradedImages` (`Upgraded`, `MsiPath`, `Family`) VALUES ('upgrade', ?, 'fam1')"))
             {
-                upgradedImagesView.Execute();
+                upgradedImagesView.Execute(patchableMSIFileName);
             }
         }
 
         private void UpdatePatchTemplateTableProperties(Database database, string name, string value)
         {
             LogOutput(LogType.Information, "Setting MSI patch template 'Properties' '" + name + "' to '" + value + "'");
-            using (View propertiesView = database.OpenView("UPDATE `Properties` SET `Value` = '" + value + "' WHERE `Name` = '" + name + "'"))
+            using (View propertiesView = database.OpenView("UPDATE `Properties` SET `Value` = ? WHERE `Name` = ?"))
             {
-                propertiesView.Execute();
+                propertiesView.Execute(value, name);
             }
         }
 
         private void UpdatePatchTemplateTablePatchMetadata(Database database, string name, string value)
         {
             LogOutput(LogType.Information, "Setting MSI patch template 'PatchMetadata' '" + name + "' to '" + value + "'");
-            using (View propertiesView = database.OpenView("UPDATE `PatchMetadata` SET `Value` = '" + value + "' WHERE `Property` = '" + name + "'"))
+            using (View propertiesView = database.OpenView("UPDATE `PatchMetadata` SET `Value` = ? WHERE `Property` = ?"))
             {
-                propertiesView.Execute();
+                propertiesView.Execute(value, name);
             }
         }
 
@@ -672,30 +672,33 @@ namespace MSIPatchBuilder
         {
             LogOutput(LogType.Information, "Extracting and saving patch configuration template to file " + patchTemplateFileName);
     
-            Stream patchTemplateStreamRaw = Assembly.GetExecutingAssembly().GetManifestResourceStream("MSIPatchBuilderEngine.Patch.PCP");
-            if(patchTemplateStreamRaw==null)
+            using (Stream patchTemplateStreamRaw = Assembly.GetExecutingAssembly().GetManifestResourceStream("MSIPatchBuilderEngine.Patch.PCP"))
             {
-                throw new NullReferenceException("The Patch.pcp resource was not found in the assembly");
-            }
+                if(patchTemplateStreamRaw==null)
+                {
+                    throw new NullReferenceException("The Patch.pcp resource was not found in the assembly");
+                }
             
-            if(File.Exists(patchTemplateFileName))
-            {
-                File.Delete(patchTemplateFileName);
+                if(File.Exists(patchTemplateFileName))
+                {
+                    File.Delete(patchTemplateFileName);
+                }
+
+                // CreateNew would fail if the file still existed, which is why any old copy is deleted
+                // first.
+                using (FileStream file = new FileStream(patchTemplateFileName, FileMode.CreateNew))
+                {
+                    byte[] bytes = new byte[patchTemplateStreamRaw.Length];
+
+                    // The resource is read in a single Read call sized to the stream length. Its length is
+                    // cast to int, so resources must stay under 2 GB.
+                    patchTemplateStreamRaw.Read(bytes, 0, (int)patchTemplateStreamRaw.Length);
+
+                    file.Write(bytes, 0, bytes.Length);
+
+                    file.Close();
+                }
             }
-
-            // CreateNew would fail if the file still existed, which is why any old copy is deleted
-            // first.
-            FileStream file = new FileStream(patchTemplateFileName, FileMode.CreateNew);
-
-            byte[] bytes = new byte[patchTemplateStreamRaw.Length];
-
-            // The resource is read in a single Read call sized to the stream length. Its length is
-            // cast to int, so resources must stay under 2 GB.
-            patchTemplateStreamRaw.Read(bytes, 0, (int)patchTemplateStreamRaw.Length);
-
-            file.Write(bytes, 0, bytes.Length);
-
-            file.Close();
 
             LogOutput(LogType.Information, "Extracted and saved patch configuration template to file " + patchTemplateFileName);
         }
@@ -704,26 +707,29 @@ namespace MSIPatchBuilder
         {
             LogOutput(LogType.Information, "Extracting and saving patch launcher to file " + patchLauncherFileName);
     
-            Stream patchLauncherRaw = Assembly.GetExecutingAssembly().GetManifestResourceStream("MSIPatchBuilderEngine.PatchLauncher.exe");
-            if(patchLauncherRaw==null)
+            using (Stream patchLauncherRaw = Assembly.GetExecutingAssembly().GetManifestResourceStream("MSIPatchBuilderEngine.PatchLauncher.exe"))
             {
-                throw new NullReferenceException("The PatchLauncher.exe resource was not found in the assembly");
-            }
+                if(patchLauncherRaw==null)
+                {
+                    throw new NullReferenceException("The PatchLauncher.exe resource was not found in the assembly");
+                }
             
-            if(File.Exists(patchLauncherFileName))
-            {
-                File.Delete(patchLauncherFileName);
+                if(File.Exists(patchLauncherFileName))
+                {
+                    File.Delete(patchLauncherFileName);
+                }
+
+                using (FileStream file = new FileStream(patchLauncherFileName, FileMode.CreateNew))
+                {
+                    byte[] bytes = new byte[patchLauncherRaw.Length];
+
+                    patchLauncherRaw.Read(bytes, 0, (int)patchLauncherRaw.Length);
+
+                    file.Write(bytes, 0, bytes.Length);
+
+                    file.Close();
+                }
             }
-
-            FileStream file = new FileStream(patchLauncherFileName, FileMode.CreateNew);
-
-            byte[] bytes = new byte[patchLauncherRaw.Length];
-
-            patchLauncherRaw.Read(bytes, 0, (int)patchLauncherRaw.Length);
-
-            file.Write(bytes, 0, bytes.Length);
-
-            file.Close();
 
             LogOutput(LogType.Information, "Extracted and saved patch launcher to file " + patchLauncherFileName);
         }
@@ -841,7 +847,9 @@ namespace MSIPatchBuilder
                 // This runs even when the build fails or is cancelled, so a log file is always
                 // attempted. Its path is PatchOutputDirectory + "\" + PatchOutputFileName +
                 // "Log.txt". For example, output "C:\Out" and name "Fix1" give
-                // "C:\Out\Fix1Log.txt".
+                // "C:\Out\Fix1Log.txt". The output directory is created first, as a build that fails
+                // before CopyOutputFiles has not made it.
+                Directory.CreateDirectory(patchBuilderConfiguration.PatchOutputDirectory);
                 File.WriteAllLines((patchBuilderConfiguration.PatchOutputDirectory + "\\" + patchBuilderConfiguration.PatchOutputFileName + "Log.txt"), log.ToArray());
             }
         }
@@ -883,6 +891,7 @@ namespace MSIPatchBuilder
             // fail.
             synchronizationContext = SynchronizationContext.Current;
             buildCancelled = false;
+            allowCleanUpTemporaryBuildEnvironment = false;
             this.patchBuilderConfiguration = patchBuilderConfiguration;
             worker.RunWorkerAsync(patchBuilderConfiguration);
         }

@@ -134,10 +134,16 @@ namespace MSIPatchBuilder
 
             IFormatter formatter = new BinaryFormatter();
             Stream stream = new FileStream(fileName, FileMode.Create, FileAccess.Write, FileShare.None);
-            formatter.Serialize(stream, persistentPatchBuilderConfiguration);
-            // Close is not in a finally block, so if serialization throws the stream is left open
-            // and the file may be left partly written.
-            stream.Close();
+            try
+            {
+                formatter.Serialize(stream, persistentPatchBuilderConfiguration);
+            }
+            finally
+            {
+                // Closing in finally releases the file even if serialization throws; the file may
+                // then be left partly written.
+                stream.Close();
+            }
         }
 
         #endregion

@@ -26,6 +26,17 @@ namespace MSIPatchBuilder
 			Installer.TR(MsiViewExecute(m_handle.Handle, IntPtr.Zero));
 		}
 
+		/// <summary>
+		/// Runs the query with the values in place of its ? markers, in order.
+		/// </summary>
+		public void Execute(params string[] parameters)
+		{
+			using (Record record = new Record(parameters))
+			{
+				Installer.TR(MsiViewExecute(m_handle.Handle, record.Handle));
+			}
+		}
+
 		public Record Fetch()
 		{
 			IntPtr handle;

@@ -101,6 +101,18 @@ uint32_t MsiRecordGetString(MSIHANDLE record, uint32_t field, char *buffer, uint
     return result;
 }
 
+MSIHANDLE MsiCreateRecord(uint32_t count)
+{
+    return libmsi_record_new(count);
+}
+
+uint32_t MsiRecordSetString(MSIHANDLE record, uint32_t field, const char *value)
+{
+    if (!record)
+        return ERROR_INVALID_HANDLE;
+    return libmsi_record_set_string(record, field, value) ? ERROR_SUCCESS : ERROR_INVALID_PARAMETER;
+}
+
 uint32_t MsiDatabaseCommit(MSIHANDLE database)
 {
     GError *error = NULL;

@@ -19,6 +19,8 @@ namespace MSIPatchBuilder.Tests
         {
             Setups.NewUser();
             PatchBuilderConfiguration configuration = Setups.Project();
+            configuration.DisplayName = "Owner's update";
+            configuration.Manufacturer = "O'Neil Software";
 
             PatchBuilder builder = Setups.Build(configuration);
 
@@ -83,6 +85,14 @@ namespace MSIPatchBuilder.Tests
                 Assert.Equal(PatchBuilder.BuildProgress.Complete, deleted.Progress);
                 Assert.Contains("Warning    \tTemporary build directory", deleted.Log[1]);
                 Assert.False(File.Exists(leftOver));
+
+                Directory.CreateDirectory(WorkingDirectory);
+                File.WriteAllText(leftOver, "");
+                system.DeleteWorkingDirectory = false;
+                Setups.Build(deleted, Setups.Project());
+
+                Assert.Equal(PatchBuilder.BuildProgress.Error, deleted.Progress);
+                Assert.True(File.Exists(leftOver));
             }
             finally
             {
