@@ -57,8 +57,8 @@ namespace MSIPatchBuilder
             List<string> TextualRepresentation = BuildTextDetails(exception, exceptionDateTime);
 
             // The file name is built from the current local time to the second, so two failures
-            // within the same second write to the same path and the second one replaces the first.
-            File.WriteAllLines(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\MSIPatchBuilder error - " + DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss"),
+            // within the same second share a file, the second added after the first.
+            File.AppendAllLines(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\MSIPatchBuilder error - " + DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss"),
                                 TextualRepresentation.ToArray());
         }
 

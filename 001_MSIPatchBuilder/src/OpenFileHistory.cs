@@ -28,6 +28,7 @@ namespace MSIPatchBuilder
                     history.Add ( projectName );
                 }
             }
+            key.Close ();
         }
         public string[] History
         {
