@@ -189,7 +189,8 @@ namespace MSIPatchBuilder
             // Every path below is derived from the configured working directory plus a fixed
             // "MSIPatchBuilder" subfolder. For example, "C:\Temp" gives
             // "C:\Temp\MSIPatchBuilder\PatchTo\".
-            workingDirectory = new PatchBuilderSystemConfiguration().WorkingDirectory + "\\MSIPatchBuilder\\";
+            string configuredWorkingDirectory = new PatchBuilderSystemConfiguration().WorkingDirectory;
+            workingDirectory = configuredWorkingDirectory + "\\MSIPatchBuilder\\";
             patchFromWorkingDirectory = workingDirectory + "PatchFroms\\";
             patchToWorkingDirectory = workingDirectory + "PatchTo\\";
             patchConfigurationFileName = workingDirectory + "Patch.pcp";
@@ -199,7 +200,7 @@ namespace MSIPatchBuilder
 
             LogOutput(LogType.Information, "Sarting the prepation of the temporary build environment in directory " + workingDirectory);
 
-            if(string.IsNullOrEmpty(new PatchBuilderSystemConfiguration().WorkingDirectory))
+            if(string.IsNullOrEmpty(configuredWorkingDirectory))
             {
                 LogOutput(LogType.Error, "The working directory specified is null or empty");
             }
