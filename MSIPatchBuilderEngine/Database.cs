@@ -31,20 +31,20 @@ namespace MSIPatchBuilder
 		public Database(string fileName, OpenMode mode)
 		{
 			IntPtr handle;
-			Installer.TR(MsiOpenDatabase(fileName, (IntPtr)mode, out handle));
+			Installer.ThrowOnError(MsiOpenDatabase(fileName, (IntPtr)mode, out handle));
 			m_handle = new MSIHandle(handle);
 		}
 
 		public View OpenView(string query)
 		{
 			IntPtr handle;
-			Installer.TR(MsiDatabaseOpenView(m_handle.Handle, query, out handle));
+			Installer.ThrowOnError(MsiDatabaseOpenView(m_handle.Handle, query, out handle));
 			return new View(handle);
 		}
 
 		public void Commit()
 		{
-			Installer.TR(MsiDatabaseCommit(m_handle.Handle));
+			Installer.ThrowOnError(MsiDatabaseCommit(m_handle.Handle));
 		}
 
 		public void Dispose()

@@ -14,7 +14,7 @@ namespace MSIPatchBuilder
 		/// <summary>
 		/// Throws for any return code other than ERROR_SUCCESS.
 		/// </summary>
-		public static void TR(uint returnCode)
+		public static void ThrowOnError(uint returnCode)
 		{
 			if (returnCode != ERROR_SUCCESS)
 			{

@@ -51,7 +51,7 @@ namespace MSIPatchBuilder
 
 				if (m_handle != IntPtr.Zero)
 				{
-					Installer.TR(MsiCloseHandle(m_handle));
+					Installer.ThrowOnError(MsiCloseHandle(m_handle));
 				}
 				// Zeroing the handle makes a repeated Dispose skip the close call.
 				m_handle = IntPtr.Zero;

@@ -33,7 +33,7 @@ namespace MSIPatchBuilder
 			m_handle = new MSIHandle(MsiCreateRecord((uint)values.Length));
 			for (uint field = 1; field <= values.Length; field++)
 			{
-				Installer.TR(MsiRecordSetString(m_handle.Handle, field, values[field - 1]));
+				Installer.ThrowOnError(MsiRecordSetString(m_handle.Handle, field, values[field - 1]));
 			}
 		}
 
@@ -56,7 +56,7 @@ namespace MSIPatchBuilder
 				value = new StringBuilder((int)length);
 				returnCode = MsiRecordGetString(m_handle.Handle, field, value, ref length);
 			}
-			Installer.TR(returnCode);
+			Installer.ThrowOnError(returnCode);
 			return value.ToString();
 		}
 

@@ -23,7 +23,7 @@ namespace MSIPatchBuilder
 
 		public void Execute()
 		{
-			Installer.TR(MsiViewExecute(m_handle.Handle, IntPtr.Zero));
+			Installer.ThrowOnError(MsiViewExecute(m_handle.Handle, IntPtr.Zero));
 		}
 
 		/// <summary>
@@ -33,7 +33,7 @@ namespace MSIPatchBuilder
 		{
 			using (Record record = new Record(parameters))
 			{
-				Installer.TR(MsiViewExecute(m_handle.Handle, record.Handle));
+				Installer.ThrowOnError(MsiViewExecute(m_handle.Handle, record.Handle));
 			}
 		}
 
@@ -45,7 +45,7 @@ namespace MSIPatchBuilder
 			{
 				return null;
 			}
-			Installer.TR(returnCode);
+			Installer.ThrowOnError(returnCode);
 			return new Record(handle);
 		}
 
