@@ -58,7 +58,7 @@ namespace MSIPatchBuilder
 
         public PatchBuilder()
         {
-            worker.DoWork += new DoWorkEventHandler(DoWorkEventHandler);
+            worker.DoWork += new DoWorkEventHandler(Worker_DoWork);
         }
         
         private List<string> LoadLogFile(string LogFileName) 
@@ -735,7 +735,7 @@ namespace MSIPatchBuilder
             LogOutput(LogType.Information, "Extracted and saved patch launcher to file " + patchLauncherFileName);
         }
 
-        private void DoWorkEventHandler(object sender, DoWorkEventArgs e)
+        private void Worker_DoWork(object sender, DoWorkEventArgs e)
         {
             try
             {
