@@ -37,28 +37,28 @@ namespace MSIPatchBuilder
             using (Database TargetDatabase = new Database(FileName, Database.OpenMode.ReadOnly))
             {
                 Version msiVersion;
-                using (View View = TargetDatabase.OpenView("SELECT `Value` FROM `Property` WHERE `Property` = 'ProductVersion'"))
+                using (View view = TargetDatabase.OpenView("SELECT `Value` FROM `Property` WHERE `Property` = 'ProductVersion'"))
                 {
-                    View.Execute();
+                    view.Execute();
 
-                    using (Record Record = View.Fetch())
+                    using (Record record = view.Fetch())
                     {
                         // Version needs two to four numeric parts: "1.2.3" parses, while "5" or
                         // "1.0 beta" throws.
-                        msiVersion = new Version(Record.GetString(1));
+                        msiVersion = new Version(record.GetString(1));
                     }
                 }
 
                 Guid productCode;
-                using (View View = TargetDatabase.OpenView("SELECT `Value` FROM `Property` WHERE `Property` = 'ProductCode'"))
+                using (View view = TargetDatabase.OpenView("SELECT `Value` FROM `Property` WHERE `Property` = 'ProductCode'"))
                 {
-                    View.Execute();
+                    view.Execute();
 
-                    using (Record Record = View.Fetch())
+                    using (Record record = view.Fetch())
                     {
                         // The Guid constructor accepts forms like "{...}" or plain 32 hex digits;
                         // any other text throws FormatException.
-                        productCode = new Guid(Record.GetString(1));
+                        productCode = new Guid(record.GetString(1));
                     }
                 }
 

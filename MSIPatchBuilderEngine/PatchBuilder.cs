@@ -339,7 +339,7 @@ namespace MSIPatchBuilder
 
         }
 
-        private void AddPatchFromToPatchConfiguration(Database Database, string directory, int Order)
+        private void AddPatchFromToPatchConfiguration(Database database, string directory, int Order)
         {
             LogOutput(LogType.Information, "Adding 'Patch From " + Order + "' to patch template 'TargetImages'");
             
@@ -369,13 +369,13 @@ namespace MSIPatchBuilder
             // Each older image becomes target<Order> and is tied to the single upgraded image
             // 'upgrade'. This matches the Upgraded key written in AddPatchToToPatchConfiguration,
             // so the upgraded image row and these rows must use the same name.
-            using (View targetImagesView = Database.OpenView("INSERT INTO `TargetImages` (`Target`, `MsiPath`, `Upgraded`, `Order`, `IgnoreMissingSrcFiles`) VALUES ('target" + Order + "', ?, 'upgrade', " + Order + ", 0)"))
+            using (View targetImagesView = database.OpenView("INSERT INTO `TargetImages` (`Target`, `MsiPath`, `Upgraded`, `Order`, `IgnoreMissingSrcFiles`) VALUES ('target" + Order + "', ?, 'upgrade', " + Order + ", 0)"))
             {
                 targetImagesView.Execute(patchableMSIFileName);
             }
         }
 
-        private void AddPatchToToPatchConfiguration(Database Database, string directory)
+        private void AddPatchToToPatchConfiguration(Database database, string directory)
         {
             LogOutput(LogType.Information, "Adding Patch To to patch template 'UpgradeImages'");
 
@@ -397,7 +397,7 @@ namespace MSIPatchBuilder
 
             // The family and upgraded names 'fam1' and 'upgrade' must match the names the
             // template's other tables and the TargetImages rows refer to.
-            using (View upgradedImagesView = Database.OpenView("INSERT INTO `UpgradedImages` (`Upgraded`, `MsiPath`, `Family`) VALUES ('upgrade', ?, 'fam1')"))
+            using (View upgradedImagesView = database.OpenView("INSERT INTO `UpgradedImages` (`Upgraded`, `MsiPath`, `Family`) VALUES ('upgrade', ?, 'fam1')"))
             {
                 upgradedImagesView.Execute(patchableMSIFileName);
             }
