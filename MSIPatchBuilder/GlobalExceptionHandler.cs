@@ -59,7 +59,7 @@ namespace MSIPatchBuilder
             // The file name is built from the current local time to the second, so two failures
             // within the same second share a file, the second added after the first.
             File.AppendAllLines(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\MSIPatchBuilder error - " + DateTime.Now.ToString("yyyy-MM-dd HH-mm-ss"),
-                                TextualRepresentation.ToArray());
+                                TextualRepresentation);
         }
 
         private static bool LogError(Exception exception, DateTime exceptionDateTime)

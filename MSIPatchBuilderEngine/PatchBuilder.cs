@@ -851,7 +851,7 @@ namespace MSIPatchBuilder
                 // "C:\Out\Fix1Log.txt". The output directory is created first, as a build that fails
                 // before CopyOutputFiles has not made it.
                 Directory.CreateDirectory(patchBuilderConfiguration.PatchOutputDirectory);
-                File.WriteAllLines((patchBuilderConfiguration.PatchOutputDirectory + "\\" + patchBuilderConfiguration.PatchOutputFileName + "Log.txt"), log.ToArray());
+                File.WriteAllLines(patchBuilderConfiguration.PatchOutputDirectory + "\\" + patchBuilderConfiguration.PatchOutputFileName + "Log.txt", log);
             }
         }
 

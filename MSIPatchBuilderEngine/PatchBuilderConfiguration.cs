@@ -206,7 +206,7 @@ namespace MSIPatchBuilder
             persistentPatchBuilderConfiguration2.outputMSPFile = persistentPatchBuilderConfiguration1.outputMSPFile;
             persistentPatchBuilderConfiguration2.patchClasification = persistentPatchBuilderConfiguration1.patchClasification;
             persistentPatchBuilderConfiguration2.patchFileMode = persistentPatchBuilderConfiguration1.patchFileMode;
-            persistentPatchBuilderConfiguration2.patchFromSetups.AddRange(persistentPatchBuilderConfiguration1.patchFromSetups.ToArray());
+            persistentPatchBuilderConfiguration2.patchFromSetups.AddRange(persistentPatchBuilderConfiguration1.patchFromSetups);
             persistentPatchBuilderConfiguration2.patchOutputDirectory = persistentPatchBuilderConfiguration1.patchOutputDirectory;
             persistentPatchBuilderConfiguration2.patchOutputFileName = persistentPatchBuilderConfiguration1.patchOutputFileName;
             persistentPatchBuilderConfiguration2.patchToSetup = persistentPatchBuilderConfiguration1.patchToSetup;
